@@ -114,6 +114,8 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView
 		}
 		public void Init()
 		{
+			selectedNode = null;
+			bSelected = false;
 			LoadMsgTypeCates();
 			LoadAppSystems();
 			// selectedNode is filled during loading when a node matches SelectedItem, and it is
