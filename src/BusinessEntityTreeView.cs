@@ -705,14 +705,11 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView
 					{
 						bExpand = false;
 						appTagGroupNode.Expand();
-						// When a message type is set, the interface is only expanded and not made
-						// the selection.
-						if (SelectedItem.MsgType.ID <= 0)
-						{
-							selectedNode = AppTagNode;
-							bSelected = true;
-						}
-						else
+						// The interface is made the selection; when a message type is set, it is
+						// also expanded.
+						selectedNode = AppTagNode;
+						bSelected = true;
+						if (SelectedItem.MsgType.ID > 0)
 						{
 							AppTagNode.Expand();
 						}
@@ -930,7 +927,7 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView
 		public event System.EventHandler NodeDoubleClick;
 		private void tvBusEntities_DoubleClick(object sender, System.EventArgs e)
 		{
-			if (NodeDoubleClick != null)
+			if (NodeDoubleClick != null && tvBusEntities.SelectedNode != null)
 			{
 				TreeNodeTagInfo info = Common.GetNodeTagObject(tvBusEntities.SelectedNode);
 				switch (info.NodeType)

@@ -159,6 +159,7 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView.Tests
 		[InlineData(12, 0, 0, "ERP\\Sales\\Orders")]
 		[InlineData(12, 0, 101, "ERP\\Sales\\Orders\\事件\\Order placed")]
 		[InlineData(10, 200, 0, "ERP\\Finance\\服务接口\\Post invoice")]
+		[InlineData(10, 200, 100, "ERP\\Finance\\服务接口\\Post invoice")]
 		public void APresetSelectedItemIsFoundAndSelectedOnLoad(int appType, int appTag, int msgType, string path)
 		{
 			BusinessEntityTreeView view = Show(false, 2, null, Entity(1, appType, appTag, msgType));
@@ -184,6 +185,9 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView.Tests
 			BusinessEntityTreeView view = Show(false);
 			int raised = 0;
 			view.NodeDoubleClick += delegate { raised++; };
+			BusinessEntityTreeView empty = Show(false, 2, new EntityTagFilterConditions("NONE", null, null));
+			empty.NodeDoubleClick += delegate { raised++; };
+			Raise(Tree(empty), "OnDoubleClick", EventArgs.Empty);
 			Tree(view).SelectedNode = Find(view, "ERP\\Finance\\事件\\Invoice created");
 			view.SelectedItem = null;
 			Raise(Tree(view), "OnDoubleClick", EventArgs.Empty);
