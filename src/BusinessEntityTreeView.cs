@@ -177,7 +177,7 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView
 			}
 			foreach (System.Data.DataRow row in appSysTable.Rows)
 			{
-				System.Windows.Forms.TreeNode aStrSysNode = new TreeNode(row["FriendName"] as string);
+				System.Windows.Forms.TreeNode aAppSysNode = new TreeNode(row["FriendName"] as string);
 
 				Hashtable htAppSystem = Common.DataRowToHashtable(row);
 				CommonNodeTag aAppSysNodeTag = new CommonNodeTag(htAppSystem);
@@ -186,16 +186,16 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView
 				if (IsIB)
 				{
 					info = new TreeNodeTagInfo(TreeNodeType.IBEntity, aAppSysNodeTag);
-					aStrSysNode.ImageIndex = 9;
-					aStrSysNode.SelectedImageIndex = 9;
+					aAppSysNode.ImageIndex = 9;
+					aAppSysNode.SelectedImageIndex = 9;
 				}
 				else
 				{
 					info = new TreeNodeTagInfo(TreeNodeType.AppSys, aAppSysNodeTag); 
-					aStrSysNode.ImageIndex = 0;
-					aStrSysNode.SelectedImageIndex = 0;
+					aAppSysNode.ImageIndex = 0;
+					aAppSysNode.SelectedImageIndex = 0;
 				}
-				aStrSysNode.Tag = info;
+				aAppSysNode.Tag = info;
 				bool bExpand = false;
 				if (SelectedItem != null)
 				{
@@ -213,11 +213,11 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView
 					// non-null ints, or the casts throw.
 					if (SelectedItem.AppSys.ID == nAppSysID)
 					{
-						aStrSysNode.Expand();
+						aAppSysNode.Expand();
 						bExpand = true;
 					}
 				}
-				LoadSubSystems(aStrSysNode, bExpand);
+				LoadSubSystems(aAppSysNode, bExpand);
 				// The filter is judged per app system. Loading the subtree marks the matching
 				// conditions, Verify then decides whether this system is shown, and Reset clears
 				// the marks before the next row. If Verify ran before LoadSubSystems, or Reset
@@ -226,13 +226,13 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView
 				{
 					if (EntityTagFilter.Verify())
 					{
-						tvBusEntities.Nodes.Add(aStrSysNode);
+						tvBusEntities.Nodes.Add(aAppSysNode);
 					}
 					EntityTagFilter.Reset();
 				}
 				else
 				{
-					tvBusEntities.Nodes.Add(aStrSysNode);
+					tvBusEntities.Nodes.Add(aAppSysNode);
 				}
 			}
 		}
@@ -807,13 +807,13 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView
 
 						// The order is node, group, subsystem, so an interface's grandparent is
 						// its subsystem.
-						System.Windows.Forms.TreeNode appGroupNode = node.Parent.Parent;
-						Hashtable htMsg = Common.GetRealNodeTagObject(appGroupNode);
-						if (htMsg == null || htMsg.Count == 0)
+						System.Windows.Forms.TreeNode subSysNode = node.Parent.Parent;
+						Hashtable htSubSystem = Common.GetRealNodeTagObject(subSysNode);
+						if (htSubSystem == null || htSubSystem.Count == 0)
 						{
 							return;
 						}
-						Hashtable htApp = GetAppSystemNode(appGroupNode);
+						Hashtable htApp = GetAppSystemNode(subSysNode);
 						if (htApp == null || htApp.Count == 0)
 						{
 							return;
@@ -829,9 +829,9 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView
 						{
 							SelectedItem.AppSys.Code = (string)htApp["AppSystem"];
 						}
-						SelectedItem.AppType.ID = (int)htMsg["ID"];
-						SelectedItem.AppType.Value = htMsg["FriendName"].ToString();
-						SelectedItem.AppType.Code = (string)htMsg["AppType"];
+						SelectedItem.AppType.ID = (int)htSubSystem["ID"];
+						SelectedItem.AppType.Value = htSubSystem["FriendName"].ToString();
+						SelectedItem.AppType.Code = (string)htSubSystem["AppType"];
 						SelectedItem.AppTag.ID = (int)htAppTag["ID"];
 						SelectedItem.AppTag.Value = htAppTag["FriendName"].ToString();
 						SelectedItem.AppTag.Code = (string)htAppTag["AppTag"];
@@ -864,13 +864,13 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView
 
 					// Same layout as for interfaces: the grandparent of an event node is its
 					// subsystem.
-					System.Windows.Forms.TreeNode groupNode = node.Parent.Parent;
-					Hashtable htSubSystem = Common.GetRealNodeTagObject(groupNode);
+					System.Windows.Forms.TreeNode subSysNode = node.Parent.Parent;
+					Hashtable htSubSystem = Common.GetRealNodeTagObject(subSysNode);
 					if (htSubSystem == null || htSubSystem.Count == 0)
 					{
 						return;
 					}
-					Hashtable htApp = GetAppSystemNode(groupNode);
+					Hashtable htApp = GetAppSystemNode(subSysNode);
 					if (htApp == null || htApp.Count == 0)
 					{
 						return;
