@@ -37,12 +37,7 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView
             {
                 return null;
             }
-            TreeNodeTagInfo nodeTagInfoObject = theNode.Tag as TreeNodeTagInfo;
-            if (nodeTagInfoObject == null)
-            {
-                return null;
-            }
-            return nodeTagInfoObject;
+            return theNode.Tag as TreeNodeTagInfo;
         }
 
 
@@ -66,12 +61,7 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView
             {
                 return null;
             }
-            Hashtable realObject = commonNodeTagObject.RealObject as Hashtable;
-            if (realObject == null)
-            {
-                return null;
-            }
-            return realObject;
+            return commonNodeTagObject.RealObject as Hashtable;
         }
 
 
@@ -101,8 +91,7 @@ namespace SelsaRo.AIF.MOM.BusinessEntityTreeView
             {
                 // Rows.Find looks up by the table's primary key, so the table must have one
                 // defined; the key column must match an int value.
-                DataRow theRow = dt.Rows.Find(iID);
-                return theRow;
+                return dt.Rows.Find(iID);
             }
             return null;
         }
